@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Toaster : MonoBehaviour {
+
+    private List<Toast> toasts = new List<Toast>();
+    private List<Toast> toastsToRemove = new List<Toast>();
+    private const byte MAX_TOAST_NUMBER = 6;
+    public GameObject toastPrefab;
+    private void Update() {
+        List<Toast> toastsToDestroy = new List<Toast>();
+        foreach(Toast toast in toastsToRemove) {
+            LayoutElement logElement = toast.transform.GetChild(0).GetComponent<LayoutElement>();
+            LayoutElement textElement = toast.transform.GetChild(1).GetChild(0).GetComponent<LayoutElement>();
+            logElement.preferredHeight -= global::Toast.ANIMATION_SPEED * Time.deltaTime;
+            textElement.preferredHeight = logElement.preferredHeight;
+            if(logElement.preferredHeight < 10f) {
+                toastsToDestroy.Add(toast);
+            }
+        }
+        foreach(Toast toastToDestroy in toastsToDestroy) {
+            DestroyToast(toastToDestroy);
+        }
+    }
+    public static void Toast(string textKey) {
+        Toast newToast = CreateToast(textKey);
+        if (newToast != null) {            
+            newToast.SetToast(textKey);
+        }
+    }
+    public static void Toast(Sprite sprite, string textKey) {
+        Toast newToast = CreateToast(textKey);
+        if (newToast != null) {
+            newToast.SetToast(sprite, textKey);
+        }
+    }
+    public static void RemoveToast(Toast toast) {
+        GameObject toaster = GameObject.FindWithTag("Toaster");
+        if(toaster != null) {
+            Toaster toasterComponent = toaster.GetComponent<Toaster>();
+            if(toasterComponent != null && !toasterComponent.toastsToRemove.Contains(toast)) {
+                toasterComponent.toastsToRemove.Add(toast);
+                toast.grown = true;
+            }
+        }
+    }
+    public void DestroyToast(Toast toast) {
+        toasts.Remove(toast);
+        toastsToRemove.Remove(toast);
+        Destroy(toast.gameObject);
+    }
+    private static Toast CreateToast(string name) {
+        Toaster toaster = GameObject.FindWithTag("Toaster").GetComponent<Toaster>();
+        if (toaster != null) {
+            Toast newToast = Instantiate(toaster.toastPrefab).GetComponent<Toast>();
+            newToast.name = "Toast (" + name + ")";
+            newToast.transform.SetParent(toaster.transform);
+            RectTransform newToastRecTransform = newToast.GetComponent<RectTransform>();
+            newToastRecTransform.localScale = Vector3.one;
+            newToastRecTransform.localRotation = Quaternion.identity;
+            newToastRecTransform.localPosition = new Vector3(0f, 0f, 0f);
+            toaster.toasts.Add(newToast);
+            if(toaster.toasts.Count > MAX_TOAST_NUMBER) {
+                toaster.RemoveOldestToast();
+            }
+            return newToast;
+        } else {
+            return null;
+        }
+    }
+    public void RemoveOldestToast() {
+        byte removedToastIndex = 0;
+        while(removedToastIndex < toasts.Count) {
+            Toast toastToRemove = toasts[removedToastIndex++];
+            if(!toastsToRemove.Contains(toastToRemove)) {
+                RemoveToast(toastToRemove);
+                break;
+            }
+        }
+    }
+    public void Localize() {
+        foreach(Toast toast in toasts) {
+            toast.Localize();
+        }
+    }
+}
