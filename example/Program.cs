@@ -1,0 +1,57 @@
+// The start: builds the main scene (or, with "hello", the hello scene), runs frames at about 60 a
+// second and reads one command a line from standard input.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        bool hello = args.Contains("hello");
+        Scene scene = hello ? Scene.BuildHello() : Scene.BuildMain();
+        var lines = new BlockingCollection<string>();
+        new Thread(() => { string line; while ((line = Console.ReadLine()) != null) lines.Add(line); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+        var clock = Stopwatch.StartNew();
+        double busyUntil = 0, last = 0;
+        while (true)
+        {
+            if (clock.Elapsed.TotalSeconds >= busyUntil && lines.TryTake(out string line))
+            {
+                string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0) continue;
+                string rest = words.Length > 1 ? words[1] : "";
+                if (words[0] == "quit") return;
+                if (words[0] == "wait") busyUntil = clock.Elapsed.TotalSeconds + double.Parse(rest);
+                else if (!Command(scene, words[0], rest)) Console.WriteLine("unknown command: " + line);
+            }
+            else if (lines.IsCompleted && clock.Elapsed.TotalSeconds >= busyUntil) return;
+            Thread.Sleep(Math.Max(0, (int)((last + 1 / 60.0 - clock.Elapsed.TotalSeconds) * 1000)));
+            double now = clock.Elapsed.TotalSeconds;
+            Engine.Frame((float)(now - last));
+            last = now;
+        }
+    }
+
+    static bool Command(Scene scene, string command, string rest)
+    {
+        switch (command)
+        {
+            case "show": Console.Write(scene.Show()); break;
+            case "click": Engine.Click(rest); break;
+            case "twitch": Scene.Click(scene.TwitchTab); break;
+            case "direct": Scene.Click(scene.DirectTab); break;
+            case "type": scene.ChannelInput.text = rest; break;
+            case "dismiss":
+                var toast = scene.Toasts.FirstOrDefault();
+                toast?.OnPointerDown(new PointerEventData());
+                break;
+            default: return false;
+        }
+        return true;
+    }
+}
