@@ -13,7 +13,7 @@ public static class Program
     public static void Main(string[] args)
     {
         bool hello = args.Contains("hello");
-        Scene scene = hello ? Scene.BuildHello() : Scene.BuildMain();
+        using Scene scene = hello ? Scene.BuildHello() : Scene.BuildMain();
         var lines = new BlockingCollection<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) lines.Add(line); lines.CompleteAdding(); }) { IsBackground = true }.Start();
         var clock = Stopwatch.StartNew();
@@ -46,6 +46,12 @@ public static class Program
             case "twitch": Scene.Click(scene.TwitchTab); break;
             case "direct": Scene.Click(scene.DirectTab); break;
             case "type": scene.ChannelInput.text = rest; break;
+            case "connect": Scene.Click(scene.ConnectButton); break;
+            case "cancel": Scene.Click(scene.CancelButton); break;
+            case "chat":
+                string[] chat = rest.Split(' ', 2);
+                scene.ChatServer.Post(chat[0], chat.Length > 1 ? chat[1] : "");
+                break;
             case "dismiss":
                 var toast = scene.Toasts.FirstOrDefault();
                 toast?.OnPointerDown(new PointerEventData());

@@ -9,8 +9,9 @@ using MLAPI.Transports.UNET;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class Scene
+public class Scene : IDisposable
 {
+    public ChatServer ChatServer;
     public NetworkManager Manager;
     public UNetTransport Transport;
     public StreamOverlayCompanionController Controller;
@@ -83,6 +84,9 @@ public class Scene
         s.PlayerPrefab = PlayerPrefabPart();
         s.BitsPrefab = BitsPrefabPart();
         Engine.Set(c, "chat", s.Chat);
+        s.ChatServer = new ChatServer();
+        Engine.Set(s.Chat, "host", "127.0.0.1");
+        Engine.Set(s.Chat, "port", s.ChatServer.Port);
         Engine.Set(c, "nameCanvas", s.NameCanvas);
         Engine.Set(c, "nameContainerPrefab", NameContainerPrefab());
         Engine.Set(c, "loginPanel", s.LoginPanel);
@@ -110,6 +114,11 @@ public class Scene
         Obj("HelloWorldManager", null, typeof(HelloWorldManager));
         Engine.EndLoad();
         return s;
+    }
+
+    public void Dispose()
+    {
+        ChatServer?.Dispose();
     }
 
     void AddNetworkManager()
@@ -149,6 +158,7 @@ public class Scene
             sb.AppendLine($"tabs: twitch {TwitchTab.GetComponent<Image>().color}, direct {DirectTab.GetComponent<Image>().color}");
             sb.AppendLine($"code panel: {(CodePanel.activeSelf ? "shown" : "hidden")}, code '{CodeText.text}', timer '{CodeTimer.text}' size {CodeTimer.fontSize} {CodeTimer.color}");
             foreach (Toast t in Toasts) sb.AppendLine("toast: " + ToastText(t).Replace("\n", " "));
+            foreach (string line in ChatServer.Sent) sb.AppendLine("chat: " + line);
         }
         foreach (string label in Engine.GuiLabels) sb.AppendLine("gui label: " + label);
         foreach (string button in Engine.GuiButtons) sb.AppendLine("gui button: " + button);

@@ -12,6 +12,11 @@ public class TwitchChat : MonoBehaviour {
 
     private string password = "oauth:YOUR_OAUTH_TOKEN";
 
+    [SerializeField]
+    private string host = "irc.chat.twitch.tv";
+    [SerializeField]
+    private int port = 6667;
+
     private TcpClient twitchTcpClient;
     private StreamReader reader;
     private StreamWriter writer;
@@ -50,9 +55,9 @@ public class TwitchChat : MonoBehaviour {
         Disconnect();
         int attempt = 0;
         do {
-            Debug.Log("TwitchChat Connect: Try to connect to " + "irc.chat.twitch.tv" + " " + 6667 + " (attempt " + ++attempt + ")");
+            Debug.Log("TwitchChat Connect: Try to connect to " + host + " " + port + " (attempt " + ++attempt + ")");
             try {
-                twitchTcpClient = new TcpClient("irc.chat.twitch.tv", 6667);
+                twitchTcpClient = new TcpClient(host, port);
                 reader = new StreamReader(twitchTcpClient.GetStream());
                 writer = new StreamWriter(twitchTcpClient.GetStream());
                 writer.WriteLine("PASS " + password);
