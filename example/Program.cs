@@ -13,13 +13,19 @@ public static class Program
     public static void Main(string[] args)
     {
         bool hello = args.Contains("hello");
-        using Scene scene = hello ? Scene.BuildHello() : Scene.BuildMain();
+        using Scene scene = hello ? Scene.BuildHello() : Scene.BuildMain(args.Contains("relay-only"));
         var lines = new BlockingCollection<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) lines.Add(line); lines.CompleteAdding(); }) { IsBackground = true }.Start();
         var clock = Stopwatch.StartNew();
         double busyUntil = 0, last = 0;
+        KeyCode? heldKey = null;
         while (true)
         {
+            if (heldKey != null && clock.Elapsed.TotalSeconds >= busyUntil)
+            {
+                Engine.Release(heldKey.Value);
+                heldKey = null;
+            }
             if (clock.Elapsed.TotalSeconds >= busyUntil && lines.TryTake(out string line))
             {
                 string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -27,6 +33,13 @@ public static class Program
                 string rest = words.Length > 1 ? words[1] : "";
                 if (words[0] == "quit") return;
                 if (words[0] == "wait") busyUntil = clock.Elapsed.TotalSeconds + double.Parse(rest);
+                else if (words[0] == "hold")
+                {
+                    string[] hold = rest.Split(' ');
+                    heldKey = Enum.Parse<KeyCode>(hold[0]);
+                    Engine.Press(heldKey.Value);
+                    busyUntil = clock.Elapsed.TotalSeconds + double.Parse(hold[1]);
+                }
                 else if (!Command(scene, words[0], rest)) Console.WriteLine("unknown command: " + line);
             }
             else if (lines.IsCompleted && clock.Elapsed.TotalSeconds >= busyUntil) return;
@@ -52,6 +65,15 @@ public static class Program
                 string[] chat = rest.Split(' ', 2);
                 scene.ChatServer.Post(chat[0], chat.Length > 1 ? chat[1] : "");
                 break;
+            case "spawn":
+                string[] spawn = rest.Split(' ');
+                scene.Overlay.SpawnAvatar(spawn[0], spawn[1], spawn[2]);
+                break;
+            case "bits":
+                string[] bits = rest.Split(' ');
+                scene.Overlay.SpawnBits(bits[0], int.Parse(bits[1]));
+                break;
+            case "drop": scene.Overlay.Drop(); break;
             case "dismiss":
                 var toast = scene.Toasts.FirstOrDefault();
                 toast?.OnPointerDown(new PointerEventData());

@@ -12,6 +12,7 @@ using UnityEngine.UI;
 public class Scene : IDisposable
 {
     public ChatServer ChatServer;
+    public OverlayServer Overlay;
     public NetworkManager Manager;
     public UNetTransport Transport;
     public StreamOverlayCompanionController Controller;
@@ -28,7 +29,7 @@ public class Scene : IDisposable
 
     /// <summary>The main scene: network manager, companion controller with its panels, toaster,
     /// name canvas, camera, floor, border triggers and the prefabs.</summary>
-    public static Scene BuildMain()
+    public static Scene BuildMain(bool relayOnly = false)
     {
         // StreamOverlayCompanionController.Start builds the log path from AppData, which only
         // Windows always has.
@@ -102,6 +103,7 @@ public class Scene : IDisposable
         Engine.Set(c, "avatarDummyPrefab", s.DummyPrefab);
         Engine.Set(c, "avatarPrefabs", s.AvatarPrefabs);
         Engine.EndLoad();
+        s.Overlay = new OverlayServer("127.0.0.1", 7777, relayOnly, s.ChatServer, s.PlayerPrefab, s.BitsPrefab);
         return s;
     }
 
@@ -113,6 +115,7 @@ public class Scene : IDisposable
         s.AddNetworkManager();
         Obj("HelloWorldManager", null, typeof(HelloWorldManager));
         Engine.EndLoad();
+        s.Overlay = new OverlayServer(s.Transport.ConnectAddress, s.Transport.ConnectPort, false, null, null, null);
         return s;
     }
 
@@ -162,7 +165,20 @@ public class Scene : IDisposable
         }
         foreach (string label in Engine.GuiLabels) sb.AppendLine("gui label: " + label);
         foreach (string button in Engine.GuiButtons) sb.AppendLine("gui button: " + button);
-        foreach (GameObject o in Engine.SceneRoots) sb.AppendLine($"object: {o.name} at {o.transform.position}");
+        foreach (GameObject o in Engine.SceneRoots)
+        {
+            sb.AppendLine($"object: {o.name} at {o.transform.position}");
+            var player = o.GetComponent<NetworkPlayer>();
+            if (player != null)
+            {
+                var avatar = player.avatar?.GetComponent<AvatarInterface>();
+                var body = avatar?.GetComponentInChildren<Renderer>();
+                var rigidbody = o.GetComponent<Rigidbody>();
+                sb.AppendLine($"player: {o.name}, avatar {avatar?.name}, rotation {o.transform.eulerAngles}, scale {player.avatar?.localScale}, velocity {rigidbody.velocity}, colours {string.Join(" ", body?.materials.Select(m => m.color) ?? new Color[0])}");
+            }
+            var bits = o.GetComponent<TwitchBit>();
+            if (bits != null) sb.AppendLine($"item: '{o.GetComponentsInChildren<Text>(true).First().text.Replace("\n", " ")}', scale {o.transform.localScale}");
+        }
         return sb.ToString();
     }
 

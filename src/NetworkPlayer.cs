@@ -227,7 +227,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (prevColor.Equals(newColor)) {
             return;
         }
-        Debug.Log("avatarType went from " + prevColor.ToString() + " to " + newColor.ToString());
+        Debug.Log("color went from " + prevColor.ToString() + " to " + newColor.ToString());
         setColorDelegate.Invoke(newColor);
     }
 

@@ -151,7 +151,7 @@ namespace UnityEngine
                     float o = axis == 0 ? origin.x : axis == 1 ? origin.y : origin.z;
                     float v = axis == 0 ? d.x : axis == 1 ? d.y : d.z;
                     float lo = axis == 0 ? min.x : axis == 1 ? min.y : min.z, hi = axis == 0 ? max.x : axis == 1 ? max.y : max.z;
-                    inside &= o > lo && o < hi;
+                    inside &= o >= lo && o <= hi;
                     if (Math.Abs(v) < 1e-9f) { hit = o >= lo && o <= hi; continue; }
                     float t0 = (lo - o) / v, t1 = (hi - o) / v;
                     near = Math.Max(near, Math.Min(t0, t1));
