@@ -1,0 +1,191 @@
+using System.Linq;
+using MLAPI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class PlayerTests
+{
+    /// <summary>The main scene connected directly to the overlay server, which spawns the local player.</summary>
+    static Scene Connected(out NetworkPlayer local)
+    {
+        Scene s = Scene.BuildMain();
+        Scene.Click(s.DirectTab);
+        s.ChannelInput.text = "127.0.0.1:7777";
+        Scene.Click(s.ConnectButton);
+        s.Run(2 / 60f);
+        local = s.Manager.ConnectedClients[s.Manager.LocalClientId].PlayerObject.GetComponent<NetworkPlayer>();
+        return s;
+    }
+
+    static Transform Child(Component c, string name) => c.GetComponentsInChildren<Transform>().First(t => t.name == name);
+    static Color Tint(Component c, string part) => Child(c, part).GetComponent<Renderer>().material.color;
+    static Transform Label(Scene s, string viewer) => s.NameCanvas.Cast<Transform>().FirstOrDefault(t => t.name == "NameContainer " + viewer);
+
+    [Fact]
+    public void SpawnedPlayersGetTheirAvatarColourNameScaleAndCollider()
+    {
+        using Scene s = Connected(out _);
+        NetworkPlayer cat = s.Overlay.SpawnAvatar("cathy", "CAT", "#ff0000"), odd = s.Overlay.SpawnAvatar("odd", "UNICORN", "#00ff00");
+        OverlayServer.Sync(cat, "scale", 2f);
+        OverlayServer.Sync(odd, "colliderCenter", new Vector3(0, 1, 0));
+        OverlayServer.Sync(odd, "colliderSize", new Vector3(1, 2, 1));
+        OverlayServer.Sync(odd, "scale", 2f);
+        s.Run(0.5f);
+        Assert.Equal(("CatAvatar(Clone)", "DummyAvatar(Clone)"), (cat.avatar.name, odd.avatar.name));
+        Assert.Equal(new Color(1, 0, 0), Child(cat.avatar, "Body").GetComponent<Renderer>().materials[1].color);
+        Assert.Equal("cathy", Label(s, "cathy").GetComponentInChildren<Text>().text);
+        Assert.True(cat.avatar.localScale == Vector3.one * 2 && cat.boxCollider.transform.localScale == Vector3.one * 2);
+        Assert.Equal(("ColliderHolder", new Vector3(0, 0.5f, 0), Vector3.one), (cat.boxCollider.name, cat.boxCollider.center, cat.boxCollider.size));
+        Assert.False(cat.avatar.GetComponent<BoxCollider>().enabled);
+        Assert.Equal((new Vector3(2, 4, 2), new Vector3(0, 2, 0)), (odd.avatar.localScale, odd.avatar.localPosition));
+        Assert.Equal((new Vector3(0, 1, 0), new Vector3(1, 2, 1)), (odd.boxCollider.center, odd.boxCollider.size));
+
+        s.Overlay.SpawnAvatar("cathy", "DOG", "#0000ff");
+        cat.SetName("cat");
+        Assert.Equal(new Color(0, 0, 1), Tint(cat, "Torso"));
+        Assert.Equal(Color.white, Tint(cat, "Neck"));
+        s.Run(1 / 60f);
+        Assert.NotEqual(Color.white, Tint(cat, "Neck"));
+        s.Run(0.5f);
+        Assert.Equal(("DogAvatar(Clone)", "cat"), (cat.avatar.name, Label(s, "cat").GetComponentInChildren<Text>().text));
+        Assert.Equal(Tint(cat, "Neck"), Tint(cat, "Head"));
+        Assert.Single(cat.GetComponentsInChildren<AvatarInterface>());
+    }
+
+    [Fact]
+    public void NameLabelsFollowTheirPlayerSnapBackWhenNothingOverlapsAndGoWithIt()
+    {
+        using Scene s = Connected(out _);
+        NetworkPlayer anna = s.Overlay.SpawnAvatar("anna", "BEAR", "#ffffff"), ben = s.Overlay.SpawnAvatar("ben", "BEAR", "#ffffff");
+        s.Run(0.5f);
+        anna.transform.position = new Vector3(3, 0, 0);
+        s.Run(1 / 60f);
+        Transform label = Label(s, "anna");
+        Assert.Equal(300f, label.localPosition.x, 3);
+        var box = label.GetComponent<BoxCollider2D>();
+        Assert.Equal((120f, 30f, 15f), (box.size.x, box.size.y, box.offset.y));
+
+        ben.transform.position = new Vector3(3.5f, 0, 0);
+        s.Run(1 / 60f);
+        label.localPosition += new Vector3(0, 500, 0);
+        s.Run(1 / 60f);
+        Assert.Equal(500f, label.localPosition.y - Label(s, "ben").localPosition.y, 3);
+        ben.transform.position = Vector3.zero;
+        s.Run(2 / 60f);
+        Assert.Equal(Label(s, "ben").localPosition.y, label.localPosition.y, 3);
+
+        Object.Destroy(anna.gameObject);
+        s.Run(1 / 60f);
+        Assert.Null(Label(s, "anna"));
+        Assert.DoesNotContain(s.NameCanvas.Cast<Transform>(), t => t.name == "Trigger anna");
+    }
+
+    [Fact]
+    public void TheLocalPlayerWalksTiltsEasesBackAndJumpsOnlyWhenGroundedAndFree()
+    {
+        using Scene s = Connected(out NetworkPlayer local);
+        NetworkPlayer other = s.Overlay.SpawnAvatar("otto", "BEAR", "#ffffff");
+        s.Run(0.5f);
+        Rigidbody body = local.GetComponent<Rigidbody>(), otherBody = other.GetComponent<Rigidbody>();
+        Assert.Equal((true, false, false, true), (body.useGravity, body.isKinematic, otherBody.useGravity, otherBody.isKinematic));
+
+        Engine.Press(KeyCode.LeftArrow);
+        s.Run(1 / 60f);
+        Assert.Equal((-20f / 60, 200f / 60), (body.velocity.x, local.transform.localEulerAngles.y), new Tolerance());
+        s.Run(0.5f);
+        Assert.Equal(50f, local.transform.localEulerAngles.y, 3);
+        Engine.Release(KeyCode.LeftArrow);
+        s.Run(0.1f);
+        Assert.InRange(local.transform.localEulerAngles.y, 20f, 40f);
+        s.Run(0.5f);
+        Assert.Equal(0f, local.transform.localEulerAngles.y);
+        Engine.Press(KeyCode.D);
+        s.Run(0.5f);
+        Engine.Release(KeyCode.D);
+        Assert.Equal(310f, local.transform.localEulerAngles.y, 3);
+        Assert.Equal(Vector3.zero, otherBody.velocity);
+
+        body.velocity = Vector3.zero;
+        Engine.Press(KeyCode.UpArrow);
+        s.Run(2 / 60f);
+        Engine.Release(KeyCode.UpArrow);
+        Assert.Equal(8f, body.velocity.y);
+        local.transform.position += Vector3.up * 3;
+        Engine.Press(KeyCode.W);
+        Engine.Press(KeyCode.A);
+        s.Run(1 / 60f);
+        Engine.Release(KeyCode.W);
+        Engine.Release(KeyCode.A);
+        Assert.Equal((-0.8f * 20 / 60, 8f), (body.velocity.x, body.velocity.y), new Tolerance());
+
+        local.transform.position -= Vector3.up * 3;
+        var wall = new GameObject("Wall", typeof(BoxCollider));
+        wall.transform.position = local.transform.position + new Vector3(-1, 0.5f, 0);
+        body.velocity = Vector3.zero;
+        Engine.Press(KeyCode.LeftArrow);
+        s.Run(1 / 60f);
+        Assert.Equal(Vector3.zero, body.velocity);
+    }
+
+    [Fact]
+    public void BitsShowTierSizeAndTextThatFadesAndASyncedNameShowsOnTheItem()
+    {
+        using Scene s = Connected(out _);
+        var tiers = new[] { (1, "Bits1(Clone)", 1f), (100, "Bits100(Clone)", 10f), (1000, "Bits1000(Clone)", 100f) };
+        foreach (var (amount, tier, cost) in tiers)
+        {
+            GameObject bits = s.Overlay.SpawnBits("bob", amount);
+            Assert.Equal(tier, bits.transform.GetChild(1).name);
+            Assert.Equal(0.07f + 0.3f * Mathf.Sqrt(amount / (99f * cost)), bits.transform.localScale.x, 5);
+        }
+        Assert.Equal(0.5f, s.Overlay.SpawnBits("whale", 100000).transform.localScale.x);
+        GameObject item = s.Overlay.SpawnBits("bob", 5);
+        Text text = item.GetComponentsInChildren<Text>(true).Single();
+        Assert.Equal(("5 Bits\nbob", true, 1f), (text.text, text.transform.parent.gameObject.activeSelf, text.color.a));
+        s.Run(2.5f);
+        Assert.InRange(text.color.a, 0.4f, 0.6f);
+        s.Run(0.6f);
+        Assert.False(text.transform.parent.gameObject.activeSelf);
+        item.GetComponent<TwitchBit>().OnDrag();
+        Assert.True(text.transform.parent.gameObject.activeSelf);
+        s.Run(1.1f);
+        Assert.False(text.transform.parent.gameObject.activeSelf);
+
+        OverlayServer.Sync(item.GetComponent<NetworkItem>(), "displayName", "alice");
+        Assert.Equal("5 Bits\nalice", text.text);
+    }
+
+    [Fact]
+    public void PooTakesModelMaterialRotationScaleAndColliderByType()
+    {
+        using Scene s = Scene.BuildMain();
+        GameObject prefab = Engine.Prefab(new GameObject("Poo"));
+        var poo = prefab.AddComponent<StreamPoo>();
+        var model = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
+        model.transform.SetParent(prefab.transform, false);
+        var canvas = new GameObject("Canvas");
+        canvas.transform.SetParent(prefab.transform, false);
+        var text = new GameObject("Text", typeof(Text));
+        text.transform.SetParent(canvas.transform, false);
+        Mesh[] meshes = { new Mesh(), new Mesh() };
+        Material[] materials = { new Material("Brown"), new Material("Golden") };
+        Engine.Set(poo, "model", model);
+        Engine.Set(poo, "boxCollider", prefab.AddComponent<BoxCollider>());
+        Engine.Set(poo, "uiText", text.GetComponent<Text>());
+        Engine.Set(poo, "meshes", meshes.ToList());
+        Engine.Set(poo, "materials", materials.ToList());
+        Engine.Set(poo, "rotation", new[] { Vector3.zero, new Vector3(0, 90, 0) }.ToList());
+        Engine.Set(poo, "scale", new[] { 1f, 2f }.ToList());
+        Engine.Set(poo, "colliderCenter", new[] { Vector3.zero, Vector3.up }.ToList());
+        Engine.Set(poo, "colliderSize", new[] { Vector3.one, new Vector3(2, 3, 2) }.ToList());
+
+        var copy = Object.Instantiate(prefab).GetComponent<StreamPoo>();
+        copy.Init("viewer", "Viewer", 3);
+        Transform m = copy.transform.GetChild(0);
+        Assert.Equal((meshes[1], materials[1]), (m.GetComponent<MeshFilter>().mesh, m.GetComponent<MeshRenderer>().material));
+        Assert.True(m.localEulerAngles == new Vector3(0, 90, 0) && m.localScale == Vector3.one * 2);
+        var box = copy.GetComponent<BoxCollider>();
+        Assert.Equal((Vector3.up, new Vector3(2, 3, 2), "Viewer"), (box.center, box.size, copy.GetComponentsInChildren<Text>().Single().text));
+    }
+}
