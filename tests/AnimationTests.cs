@@ -77,12 +77,12 @@ public class AnimationTests
         Assert.InRange(Max(s, 10, () => Signed(tail.localEulerAngles.y)), 30f, 35f);
         Assert.True(tail.localRotation * tail.localRotation * Vector3.forward == Child(cat, "TailMiddle").localRotation * tailTip.localRotation * Vector3.forward);
 
-        bear.SetNearestPOI(new Vector2(10, 0), Vector2.zero, false);
+        bear.SetNearestPOI(new Vector2(10, 0), new Vector2(), false);
         s.Run(1 / 60f);
         // The yaw is -2 * (10 - x / 2) for the bear standing at x = -2.
         Assert.InRange(Child(bear, "Head").localEulerAngles.y, 337.5f, 338.5f);
         Transform frogHead = Child(frog, "Head");
-        frog.SetNearestPOI(new Vector2(2, 100), Vector2.zero, false);
+        frog.SetNearestPOI(new Vector2(2, 100), new Vector2(), false);
         s.Run(1 / 60f);
         Assert.InRange(Signed(frogHead.localEulerAngles.z), 30f, 40f);
     }
