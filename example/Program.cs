@@ -73,6 +73,7 @@ public static class Program
                 string[] bits = rest.Split(' ');
                 scene.Overlay.SpawnBits(bits[0], int.Parse(bits[1]));
                 break;
+            case "poo": scene.Overlay.SpawnPoo(rest); break;
             case "drop": scene.Overlay.Drop(); break;
             case "dismiss":
                 var toast = scene.Toasts.FirstOrDefault();

@@ -17,7 +17,7 @@ public class Scene : IDisposable
     public UNetTransport Transport;
     public StreamOverlayCompanionController Controller;
     public TwitchChat Chat;
-    public GameObject LoginPanel, CodePanel, PlayerPrefab, BitsPrefab, DummyPrefab;
+    public GameObject LoginPanel, CodePanel, PlayerPrefab, BitsPrefab, PooPrefab, DummyPrefab;
     public Button TwitchTab, DirectTab, ConnectButton, CancelButton;
     public Text ChannelLabel, Placeholder, CodeText, CodeTimer;
     public InputField ChannelInput;
@@ -84,6 +84,7 @@ public class Scene : IDisposable
         s.AvatarPrefabs.AddRange(new[] { Bear(), Cat(), Custom(), Dog(), Frog(), Owl() });
         s.PlayerPrefab = PlayerPrefabPart();
         s.BitsPrefab = BitsPrefabPart();
+        s.PooPrefab = PooPrefabPart();
         Engine.Set(c, "chat", s.Chat);
         s.ChatServer = new ChatServer();
         Engine.Set(s.Chat, "host", "127.0.0.1");
@@ -103,7 +104,7 @@ public class Scene : IDisposable
         Engine.Set(c, "avatarDummyPrefab", s.DummyPrefab);
         Engine.Set(c, "avatarPrefabs", s.AvatarPrefabs);
         Engine.EndLoad();
-        s.Overlay = new OverlayServer("127.0.0.1", 7777, relayOnly, s.ChatServer, s.PlayerPrefab, s.BitsPrefab);
+        s.Overlay = new OverlayServer("127.0.0.1", 7777, relayOnly, s.ChatServer, s.PlayerPrefab, s.BitsPrefab, s.PooPrefab);
         return s;
     }
 
@@ -115,7 +116,7 @@ public class Scene : IDisposable
         s.AddNetworkManager();
         Obj("HelloWorldManager", null, typeof(HelloWorldManager));
         Engine.EndLoad();
-        s.Overlay = new OverlayServer(s.Transport.ConnectAddress, s.Transport.ConnectPort, false, null, null, null);
+        s.Overlay = new OverlayServer(s.Transport.ConnectAddress, s.Transport.ConnectPort, false, null, null, null, null);
         return s;
     }
 
@@ -176,8 +177,9 @@ public class Scene : IDisposable
                 var rigidbody = o.GetComponent<Rigidbody>();
                 sb.AppendLine($"player: {o.name}, avatar {avatar?.name}, rotation {o.transform.eulerAngles}, scale {player.avatar?.localScale}, velocity {rigidbody.velocity}, colours {string.Join(" ", body?.materials.Select(m => m.color) ?? new Color[0])}");
             }
-            var bits = o.GetComponent<TwitchBit>();
-            if (bits != null) sb.AppendLine($"item: '{o.GetComponentsInChildren<Text>(true).First().text.Replace("\n", " ")}', scale {o.transform.localScale}");
+            var item = o.GetComponent<StreamOverlayDragableWithText>();
+            if (item != null) sb.AppendLine($"item: '{o.GetComponentsInChildren<Text>(true).First().text.Replace("\n", " ")}', scale {o.transform.localScale}");
+            if (item is StreamPoo) sb.AppendLine($"poo model: mesh {o.GetComponentInChildren<MeshFilter>().mesh.name}, scale {o.GetComponentInChildren<MeshFilter>().transform.localScale}");
         }
         return sb.ToString();
     }
@@ -253,13 +255,20 @@ public class Scene : IDisposable
         return o;
     }
 
+    /// <summary>An item prefab: NetworkObject, NetworkItem, the item and its collider, and its hidden text canvas.</summary>
+    static GameObject ItemPrefab<T>(string name, out T item) where T : StreamOverlayDragableWithText
+    {
+        var o = Engine.Prefab(Obj(name, null, typeof(NetworkObject), typeof(NetworkItem), typeof(T), typeof(BoxCollider)));
+        var canvas = Ui("Canvas", o.transform, 200, 60, typeof(CanvasBalancer));
+        item = o.GetComponent<T>();
+        Engine.Set(item, "uiText", Ui("Text", canvas.transform, 200, 60, typeof(Text)).GetComponent<Text>());
+        canvas.SetActive(false);
+        return o;
+    }
+
     static GameObject BitsPrefabPart()
     {
-        var o = Engine.Prefab(Obj("Bits", null, typeof(NetworkObject), typeof(NetworkItem), typeof(TwitchBit), typeof(BoxCollider)));
-        var canvas = Ui("Canvas", o.transform, 200, 60, typeof(CanvasBalancer));
-        var bit = o.GetComponent<TwitchBit>();
-        Engine.Set(bit, "uiText", Ui("Text", canvas.transform, 200, 60, typeof(Text)).GetComponent<Text>());
-        canvas.SetActive(false);
+        var o = ItemPrefab<TwitchBit>("Bits", out var bit);
         var tiers = new[] { ("Bits1", true, false), ("Bits100", false, true), ("Bits1000", true, true) };
         foreach (var (name, rotates, hovers) in tiers)
         {
@@ -274,6 +283,21 @@ public class Scene : IDisposable
             }
             Engine.Set(bit, char.ToLower(name[0]) + name.Substring(1) + "Prefab", tier);
         }
+        return o;
+    }
+
+    /// <summary>The poo: its model child, and two types that differ in every list.</summary>
+    static GameObject PooPrefabPart()
+    {
+        var o = ItemPrefab<StreamPoo>("Poo", out var poo);
+        Engine.Set(poo, "model", Part("Model", o.transform, Vector3.zero, "Poo"));
+        Engine.Set(poo, "boxCollider", o.GetComponent<BoxCollider>());
+        Engine.Set(poo, "meshes", new List<Mesh> { new Mesh { name = "Poo" }, new Mesh { name = "GoldenPoo" } });
+        Engine.Set(poo, "materials", new List<Material> { new Material("Poo"), new Material("GoldenPoo") });
+        Engine.Set(poo, "rotation", new List<Vector3> { Vector3.zero, new Vector3(0, 90, 0) });
+        Engine.Set(poo, "scale", new List<float> { 0.5f, 0.8f });
+        Engine.Set(poo, "colliderCenter", new List<Vector3> { new Vector3(0, 0.25f, 0), new Vector3(0, 0.4f, 0) });
+        Engine.Set(poo, "colliderSize", new List<Vector3> { Vector3.one * 0.5f, Vector3.one * 0.8f });
         return o;
     }
 

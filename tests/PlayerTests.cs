@@ -157,35 +157,18 @@ public class PlayerTests
     }
 
     [Fact]
-    public void PooTakesModelMaterialRotationScaleAndColliderByType()
+    public void PooArrivesAsTheFirstTypeAndInitTakesAnotherTypesModelMaterialRotationScaleAndCollider()
     {
-        using Scene s = Scene.BuildMain();
-        GameObject prefab = Engine.Prefab(new GameObject("Poo"));
-        var poo = prefab.AddComponent<StreamPoo>();
-        var model = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
-        model.transform.SetParent(prefab.transform, false);
-        var canvas = new GameObject("Canvas");
-        canvas.transform.SetParent(prefab.transform, false);
-        var text = new GameObject("Text", typeof(Text));
-        text.transform.SetParent(canvas.transform, false);
-        Mesh[] meshes = { new Mesh(), new Mesh() };
-        Material[] materials = { new Material("Brown"), new Material("Golden") };
-        Engine.Set(poo, "model", model);
-        Engine.Set(poo, "boxCollider", prefab.AddComponent<BoxCollider>());
-        Engine.Set(poo, "uiText", text.GetComponent<Text>());
-        Engine.Set(poo, "meshes", meshes.ToList());
-        Engine.Set(poo, "materials", materials.ToList());
-        Engine.Set(poo, "rotation", new[] { Vector3.zero, new Vector3(0, 90, 0) }.ToList());
-        Engine.Set(poo, "scale", new[] { 1f, 2f }.ToList());
-        Engine.Set(poo, "colliderCenter", new[] { Vector3.zero, Vector3.up }.ToList());
-        Engine.Set(poo, "colliderSize", new[] { Vector3.one, new Vector3(2, 3, 2) }.ToList());
+        using Scene s = Connected(out _);
+        var poo = s.Overlay.SpawnPoo("alice").GetComponent<StreamPoo>();
+        Transform model = poo.transform.Cast<Transform>().Single(t => t.name == "Model");
+        var box = poo.GetComponent<BoxCollider>();
+        Text text = poo.gameObject.GetComponentsInChildren<Text>(true).Single();
+        Assert.Equal(("Poo", "Poo", 0.5f, new Vector3(0, 0.25f, 0), "alice"), (model.GetComponent<MeshFilter>().mesh.name, model.GetComponent<MeshRenderer>().material.name, model.localScale.x, box.center, text.text));
 
-        var copy = Object.Instantiate(prefab).GetComponent<StreamPoo>();
-        copy.Init("viewer", "Viewer", 3);
-        Transform m = copy.transform.GetChild(0);
-        Assert.Equal((meshes[1], materials[1]), (m.GetComponent<MeshFilter>().mesh, m.GetComponent<MeshRenderer>().material));
-        Assert.True(m.localEulerAngles == new Vector3(0, 90, 0) && m.localScale == Vector3.one * 2);
-        var box = copy.GetComponent<BoxCollider>();
-        Assert.Equal((Vector3.up, new Vector3(2, 3, 2), "Viewer"), (box.center, box.size, copy.GetComponentsInChildren<Text>().Single().text));
+        poo.Init("viewer", "Viewer", 3);
+        Assert.Equal(("GoldenPoo", "GoldenPoo", "Viewer"), (model.GetComponent<MeshFilter>().mesh.name, model.GetComponent<MeshRenderer>().material.name, text.text));
+        Assert.True(model.localEulerAngles == new Vector3(0, 90, 0) && model.localScale == Vector3.one * 0.8f);
+        Assert.Equal((new Vector3(0, 0.4f, 0), Vector3.one * 0.8f), (box.center, box.size));
     }
 }

@@ -21,7 +21,7 @@ public class OverlayServer : IListener
     readonly string address;
     readonly bool relayOnly;
     readonly ChatServer chat;
-    readonly GameObject playerPrefab, itemPrefab;
+    readonly GameObject playerPrefab, itemPrefab, pooPrefab;
     readonly Dictionary<string, string> lastLines = new Dictionary<string, string>();
     readonly Dictionary<string, NetworkPlayer> players = new Dictionary<string, NetworkPlayer>();
     readonly List<GameObject> spawned = new List<GameObject>();
@@ -34,13 +34,14 @@ public class OverlayServer : IListener
     public readonly List<(int tag, string room, int length)> JoinRequests = new List<(int, string, int)>();
     public string ClientViewer { get; private set; }
 
-    public OverlayServer(string host, int port, bool relayOnly, ChatServer chat, GameObject playerPrefab, GameObject itemPrefab)
+    public OverlayServer(string host, int port, bool relayOnly, ChatServer chat, GameObject playerPrefab, GameObject itemPrefab, GameObject pooPrefab)
     {
         address = host + ":" + port;
         this.relayOnly = relayOnly;
         this.chat = chat;
         this.playerPrefab = playerPrefab;
         this.itemPrefab = itemPrefab;
+        this.pooPrefab = pooPrefab;
         if (!relayOnly) NetworkTransport.Listeners[address] = this;
         NetworkTransport.Listeners[RelayTransport.RelayAddress + ":" + RelayTransport.RelayPort] = this;
         if (chat != null) chat.Message += OnChat;
@@ -107,17 +108,25 @@ public class OverlayServer : IListener
 
     static float Hex(string color, int at) => int.Parse(color.Substring(at, 2), NumberStyles.HexNumber) / 255f;
 
-    public GameObject SpawnBits(string viewer, int amount)
+    GameObject SpawnItem(GameObject prefab, string viewer)
     {
-        GameObject o = Object.Instantiate(itemPrefab);
+        GameObject o = Object.Instantiate(prefab);
         o.transform.position = new Vector3(spawned.Count % 5 - 2, 3, 0);
         o.GetComponent<NetworkObject>().SpawnWithOwnership(NetworkManager.ServerClientId);
         spawned.Add(o);
-        NetworkItem item = o.GetComponent<NetworkItem>();
-        Sync(item, "displayName", viewer);
-        Sync(item, "additionalData", amount.ToString());
+        Sync(o.GetComponent<NetworkItem>(), "displayName", viewer);
         return o;
     }
+
+    public GameObject SpawnBits(string viewer, int amount)
+    {
+        GameObject o = SpawnItem(itemPrefab, viewer);
+        Sync(o.GetComponent<NetworkItem>(), "additionalData", amount.ToString());
+        return o;
+    }
+
+    /// <summary>A viewer's poo; only its name is synced, since the additional data is a bits amount.</summary>
+    public GameObject SpawnPoo(string viewer) => SpawnItem(pooPrefab, viewer);
 
     /// <summary>Sets a NetworkVariable by its field name, as the network would on the client.</summary>
     public static void Sync(object behaviour, string field, object value)
