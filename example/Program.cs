@@ -2,6 +2,7 @@
 // second and reads one command a line from standard input.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -32,15 +33,25 @@ public static class Program
                 if (words.Length == 0) continue;
                 string rest = words.Length > 1 ? words[1] : "";
                 if (words[0] == "quit") return;
-                if (words[0] == "wait") busyUntil = clock.Elapsed.TotalSeconds + double.Parse(rest);
-                else if (words[0] == "hold")
+                try
                 {
-                    string[] hold = rest.Split(' ');
-                    heldKey = Enum.Parse<KeyCode>(hold[0]);
-                    Engine.Press(heldKey.Value);
-                    busyUntil = clock.Elapsed.TotalSeconds + double.Parse(hold[1]);
+                    if (Usage.TryGetValue(words[0], out string usage) && rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length < usage.Count(c => c == '<'))
+                        throw new FormatException();
+                    if (words[0] == "wait") busyUntil = clock.Elapsed.TotalSeconds + double.Parse(rest);
+                    else if (words[0] == "hold")
+                    {
+                        string[] hold = rest.Split(' ');
+                        double seconds = double.Parse(hold[1]);
+                        heldKey = Enum.Parse<KeyCode>(hold[0]);
+                        Engine.Press(heldKey.Value);
+                        busyUntil = clock.Elapsed.TotalSeconds + seconds;
+                    }
+                    else if (!Command(scene, words[0], rest)) Console.WriteLine("unknown command: " + line);
                 }
-                else if (!Command(scene, words[0], rest)) Console.WriteLine("unknown command: " + line);
+                catch (Exception e) when (e is FormatException || e is ArgumentException)
+                {
+                    Console.WriteLine("usage: " + Usage[words[0]]);
+                }
             }
             else if (lines.IsCompleted && clock.Elapsed.TotalSeconds >= busyUntil) return;
             Thread.Sleep(Math.Max(0, (int)((last + 1 / 60.0 - clock.Elapsed.TotalSeconds) * 1000)));
@@ -49,6 +60,17 @@ public static class Program
             last = now;
         }
     }
+
+    /// <summary>The commands that take arguments: a missing or malformed one prints the line.</summary>
+    static readonly Dictionary<string, string> Usage = new Dictionary<string, string>
+    {
+        ["wait"] = "wait <seconds>",
+        ["hold"] = "hold <key> <seconds>",
+        ["chat"] = "chat <viewer> <text>",
+        ["spawn"] = "spawn <viewer> <type> <#rrggbb>",
+        ["bits"] = "bits <viewer> <amount>",
+        ["poo"] = "poo <viewer>",
+    };
 
     static bool Command(Scene scene, string command, string rest)
     {

@@ -163,6 +163,8 @@ public class Scene : IDisposable
             sb.AppendLine($"code panel: {(CodePanel.activeSelf ? "shown" : "hidden")}, code '{CodeText.text}', timer '{CodeTimer.text}' size {CodeTimer.fontSize} {CodeTimer.color}");
             foreach (Toast t in Toasts) sb.AppendLine("toast: " + ToastText(t).Replace("\n", " "));
             foreach (string line in ChatServer.Sent) sb.AppendLine("chat: " + line);
+            foreach (NameContainer label in NameCanvas.GetComponentsInChildren<NameContainer>())
+                sb.AppendLine($"name label: '{label.GetComponentInChildren<Text>().text}' at {label.transform.localPosition}");
         }
         foreach (string label in Engine.GuiLabels) sb.AppendLine("gui label: " + label);
         foreach (string button in Engine.GuiButtons) sb.AppendLine("gui button: " + button);

@@ -91,17 +91,22 @@ public class AnimationTests
     public void BitsTiersRotateAndHoverAndTheirCanvasStaysInFront()
     {
         Scene s = Scene.BuildMain();
-        var bits = s.BitsPrefab.GetComponent<TwitchBit>();
-        GameObject spinner = UnityEngine.Object.Instantiate((GameObject)typeof(TwitchBit).GetField("bits1Prefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(bits));
-        GameObject hover = UnityEngine.Object.Instantiate((GameObject)typeof(TwitchBit).GetField("bits100Prefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(bits));
+        var bits = new[] { 1, 100 }.Select(amount =>
+        {
+            var bit = UnityEngine.Object.Instantiate(s.BitsPrefab).GetComponent<TwitchBit>();
+            bit.Init("viewer", "Viewer", amount);
+            return bit.transform.GetChild(1);
+        }).ToList();
+        Transform spinner = bits[0], hover = bits[1];
         GameObject item = UnityEngine.Object.Instantiate(s.BitsPrefab);
         item.transform.position = new Vector3(1, 2, 0);
         item.transform.eulerAngles = new Vector3(0, 0, 45);
         item.GetComponent<TwitchBit>().Init("viewer", "Viewer");
         item.GetComponent<TwitchBit>().OnDrag();
         s.Run(0.5f);
-        Assert.Equal(45f, spinner.transform.eulerAngles.y, 1);
-        Assert.Equal(0.1f * Mathf.Sin(1f), hover.transform.localPosition.y, 4);
+        Assert.Equal(("Bits1(Clone)", "Bits100(Clone)"), (spinner.name, hover.name));
+        Assert.Equal(45f, spinner.eulerAngles.y, 1);
+        Assert.Equal(0.1f * Mathf.Sin(1f), hover.localPosition.y, 4);
         Transform canvas = item.transform.GetChild(0);
         Assert.True(new Vector3(1, 2.2f, -0.5f) == canvas.position && Vector3.zero == canvas.eulerAngles);
     }

@@ -20,6 +20,7 @@ public class NetworkTests
     public void TheAddressFromChatStartsADirectConnectionAndABadLineIsIgnored()
     {
         using Scene s = Scene.BuildMain();
+        (s.Transport.ConnectAddress, s.Transport.ConnectPort) = ("localhost", 1);
         Verify(s);
         Frames.RunUntil(() => s.Manager.IsConnectedClient);
         Assert.Equal(("127.0.0.1", 7777, false, "bob"), (s.Transport.ConnectAddress, s.Transport.ConnectPort, RelayTransport.Enabled, s.Overlay.ClientViewer));
@@ -70,6 +71,7 @@ public class NetworkTests
         Assert.Empty(s.Toasts);
 
         RelayTransport.Enabled = true;
+        (s.Transport.ConnectAddress, s.Transport.ConnectPort) = ("localhost", 1);
         Direct(s, "127.0.0.1:7777");
         Assert.Equal(("127.0.0.1", 7777, false, true), (s.Transport.ConnectAddress, s.Transport.ConnectPort, RelayTransport.Enabled, s.Manager.IsConnectedClient));
         Assert.Empty(s.Manager.NetworkConfig.ConnectionData);

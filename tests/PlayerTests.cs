@@ -51,6 +51,13 @@ public class PlayerTests
         Assert.Equal(("DogAvatar(Clone)", "cat"), (cat.avatar.name, Label(s, "cat").GetComponentInChildren<Text>().text));
         Assert.Equal(Tint(cat, "Neck"), Tint(cat, "Head"));
         Assert.Single(cat.GetComponentsInChildren<AvatarInterface>());
+
+        // The owl's hue steps by 0.01 times each material's index (2 is skipped), wrapping above 1.
+        NetworkPlayer owl = s.Overlay.SpawnAvatar("olly", "OWL", "#ff001f");
+        s.Run(0.5f);
+        float Hue(string part) { Color.RGBToHSV(Tint(owl, part), out float h, out _, out _); return h; }
+        Color.RGBToHSV(new Color(1, 0, 31 / 255f), out float hue, out _, out _);
+        Assert.Equal((hue + 0.01f, hue + 0.04f - 1), (Hue("TorsoButtocks"), Hue("Head")), new Tolerance());
     }
 
     [Fact]
@@ -68,12 +75,15 @@ public class PlayerTests
 
         ben.transform.position = new Vector3(3.5f, 0, 0);
         s.Run(1 / 60f);
+        // Both labels are pushed off; ben's trigger still overlaps anna's, so hers stays off.
+        float y = label.localPosition.y;
         label.localPosition += new Vector3(0, 500, 0);
+        Label(s, "ben").localPosition -= new Vector3(0, 500, 0);
         s.Run(1 / 60f);
-        Assert.Equal(500f, label.localPosition.y - Label(s, "ben").localPosition.y, 3);
+        Assert.Equal(y + 500, label.localPosition.y, 3);
         ben.transform.position = Vector3.zero;
         s.Run(2 / 60f);
-        Assert.Equal(Label(s, "ben").localPosition.y, label.localPosition.y, 3);
+        Assert.Equal(y, label.localPosition.y, 3);
 
         Object.Destroy(anna.gameObject);
         s.Run(1 / 60f);

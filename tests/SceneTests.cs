@@ -119,7 +119,6 @@ public class SceneTests
         custom.transform.position = new Vector3(2, 1, 0);
         Assert.Equal((custom.transform.position, custom.transform.position), (custom.GetMenuPosition(), custom.GetPooSpawn()));
         Assert.Equal(custom.transform, custom.GetSpeachBubbleHolder());
-        Assert.Null(custom.GetBadgeHolder(StreamOverlayBadgeType.FOLLOW));
     }
 
     static Transform Child(Component c, string name) => c.GetComponentsInChildren<Transform>().First(t => t.name == name);

@@ -2,7 +2,8 @@
 // address and port and as the relay, takes or refuses clients and learns their viewer names, reads
 // the join-room bytes sent over the relay, answers a viewer's confirmation in chat with its address
 // encrypted under that viewer's code (unless relay-only), spawns players and items in the client's
-// scene, sets their NetworkVariables as the network would, and can drop the client.
+// scene (once a client is connected), sets their NetworkVariables as the network would, and can
+// drop the client.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -80,7 +81,16 @@ public class OverlayServer : IListener
     public void Receive(ulong clientId, ArraySegment<byte> payload)
     {
         using var reader = new BinaryReader(new MemoryStream(payload.Array, payload.Offset, payload.Count));
-        JoinRequests.Add((reader.ReadInt32(), reader.ReadString(), payload.Count));
+        var request = (tag: reader.ReadInt32(), room: reader.ReadString(), length: payload.Count);
+        Console.WriteLine($"overlay server: join room request, tag {request.tag:X8}, room '{request.room}', {request.length} bytes");
+        JoinRequests.Add(request);
+    }
+
+    /// <summary>Spawns go only to a connected client, as MLAPI sends them.</summary>
+    bool NoClient()
+    {
+        if (client == null) Console.WriteLine("overlay server: no client is connected, nothing spawned");
+        return client == null;
     }
 
     NetworkPlayer Spawn(string viewer, ulong owner)
@@ -100,9 +110,11 @@ public class OverlayServer : IListener
     /// <summary>A viewer's avatar: spawned for another viewer, or changed where it is there.</summary>
     public NetworkPlayer SpawnAvatar(string viewer, string avatarType, string color)
     {
+        var rgb = new Color(Hex(color, 1), Hex(color, 3), Hex(color, 5));
+        if (NoClient()) return null;
         if (!players.TryGetValue(viewer, out NetworkPlayer player) || !player) player = Spawn(viewer, nextClientId++);
         player.SetAvatar(avatarType);
-        player.SetColor(new Color(Hex(color, 1), Hex(color, 3), Hex(color, 5)));
+        player.SetColor(rgb);
         return player;
     }
 
@@ -110,6 +122,7 @@ public class OverlayServer : IListener
 
     GameObject SpawnItem(GameObject prefab, string viewer)
     {
+        if (NoClient()) return null;
         GameObject o = Object.Instantiate(prefab);
         o.transform.position = new Vector3(spawned.Count % 5 - 2, 3, 0);
         o.GetComponent<NetworkObject>().SpawnWithOwnership(NetworkManager.ServerClientId);
@@ -121,7 +134,7 @@ public class OverlayServer : IListener
     public GameObject SpawnBits(string viewer, int amount)
     {
         GameObject o = SpawnItem(itemPrefab, viewer);
-        Sync(o.GetComponent<NetworkItem>(), "additionalData", amount.ToString());
+        if (o != null) Sync(o.GetComponent<NetworkItem>(), "additionalData", amount.ToString());
         return o;
     }
 

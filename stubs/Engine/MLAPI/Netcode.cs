@@ -17,7 +17,6 @@ namespace MLAPI
 
     public class NetworkClient
     {
-        public ulong ClientId;
         public NetworkObject PlayerObject;
     }
 
@@ -40,7 +39,7 @@ namespace MLAPI
         public void StartHost()
         {
             IsServer = IsClient = IsHost = IsConnectedClient = true;
-            ConnectedClients[ServerClientId] = new NetworkClient { ClientId = ServerClientId };
+            ConnectedClients[ServerClientId] = new NetworkClient();
         }
 
         public void StartServer() => IsServer = true;
@@ -67,7 +66,7 @@ namespace MLAPI
         {
             IsConnectedClient = true;
             LocalClientId = clientId;
-            ConnectedClients[clientId] = new NetworkClient { ClientId = clientId };
+            ConnectedClients[clientId] = new NetworkClient();
             OnClientConnectedCallback?.Invoke(clientId);
         }
 

@@ -53,13 +53,11 @@ namespace UnityEngine
     public class Texture2D : Object
     {
         public int width, height;
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite();
     }
 
     /// <summary>No assets ship: Load finds nothing.</summary>

@@ -9,7 +9,6 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
     }
 
     public struct Vector3 : IEquatable<Vector3>
@@ -174,6 +173,5 @@ namespace UnityEngine
         /// <summary>Both ends inclusive.</summary>
         public static float Range(float min, float max) => min + (max - min) * (float)(rng.Next(0, (1 << 24) + 1) / (double)(1 << 24));
         /// <summary>The upper end exclusive.</summary>
-        public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
     }
 }

@@ -127,7 +127,6 @@ namespace UnityEngine
             foreach (Type c in components.Where(c => c != typeof(RectTransform))) AddComponent(c);
         }
 
-        public GameObject gameObject => this;
         public bool activeSelf { get => active; internal set => active = value; }
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool live => !destroyed && activeInHierarchy && !transform.root.gameObject.isPrefab;
