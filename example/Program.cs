@@ -48,7 +48,7 @@ public static class Program
                     }
                     else if (!Command(scene, words[0], rest)) Console.WriteLine("unknown command: " + line);
                 }
-                catch (Exception e) when (e is FormatException || e is ArgumentException)
+                catch (Exception e) when ((e is FormatException || e is ArgumentException) && Usage.ContainsKey(words[0]))
                 {
                     Console.WriteLine("usage: " + Usage[words[0]]);
                 }
