@@ -181,7 +181,8 @@ public class Scene : IDisposable
             }
             var item = o.GetComponent<StreamOverlayDragableWithText>();
             if (item != null) sb.AppendLine($"item: '{o.GetComponentsInChildren<Text>(true).First().text.Replace("\n", " ")}', scale {o.transform.localScale}");
-            if (item is StreamPoo) sb.AppendLine($"poo model: mesh {o.GetComponentInChildren<MeshFilter>().mesh.name}, scale {o.GetComponentInChildren<MeshFilter>().transform.localScale}");
+            var model = item is StreamPoo ? o.GetComponentInChildren<MeshFilter>() : null;
+            if (model != null) sb.AppendLine($"poo model: mesh {model.mesh.name}, scale {model.transform.localScale}");
         }
         return sb.ToString();
     }

@@ -33,10 +33,6 @@ public static class Frames
 
 public class ChatTests
 {
-    static void RunUntil(Func<bool> condition) => Frames.RunUntil(condition);
-    static bool Toasted(Scene s, string start) => Frames.Toasted(s, start);
-    static string ShowCode(Scene s) => Frames.ShowCode(s);
-
     [Fact]
     public void ConnectShowsAFiveLetterCodeAndACountdownOnceTheChatIsJoined()
     {
@@ -44,8 +40,8 @@ public class ChatTests
         s.ChannelInput.text = "streamer";
         Scene.Click(s.ConnectButton);
         Assert.False(s.ConnectButton.interactable);
-        Assert.True(Toasted(s, "Trying to connect to Twitch chat of streamer (attempt 1/3)"));
-        RunUntil(() => s.CodePanel.activeSelf);
+        Assert.True(Frames.Toasted(s, "Trying to connect to Twitch chat of streamer (attempt 1/3)"));
+        Frames.RunUntil(() => s.CodePanel.activeSelf);
         Assert.False(s.LoginPanel.activeSelf);
         Assert.Matches("^[A-Z]{5}$", s.CodeText.text);
         Assert.Equal(("20", Color.black, 18), (s.CodeTimer.text, s.CodeTimer.color, s.CodeTimer.fontSize));
@@ -61,9 +57,9 @@ public class ChatTests
         s.ChatServer.Dispose();
         s.ChannelInput.text = "streamer";
         Scene.Click(s.ConnectButton);
-        Assert.True(Toasted(s, "Socket exception: "));
+        Assert.True(Frames.Toasted(s, "Socket exception: "));
         s.Run(6.1f);
-        Assert.True(Toasted(s, "Trying to connect to Twitch chat of streamer (attempt 3/3)"));
+        Assert.True(Frames.Toasted(s, "Trying to connect to Twitch chat of streamer (attempt 3/3)"));
         Assert.False(s.ConnectButton.interactable);
         s.Run(3f);
         Assert.True(s.ConnectButton.interactable);
@@ -74,16 +70,16 @@ public class ChatTests
     public void OnlyTheRightCodeVerifiesTheViewerAndIsConfirmedInChat()
     {
         using Scene s = Scene.BuildMain();
-        string code = ShowCode(s);
+        string code = Frames.ShowCode(s);
         s.ChatServer.Post("bob", "WRONG");
         s.Run(0.5f, true);
         Assert.True(s.CodePanel.activeSelf);
         s.ChatServer.Post("bob", code);
-        RunUntil(() => !s.CodePanel.activeSelf);
+        Frames.RunUntil(() => !s.CodePanel.activeSelf);
         string timer = s.CodeTimer.text;
-        RunUntil(() => s.ChatServer.Sent.Count == 1);
+        Frames.RunUntil(() => s.ChatServer.Sent.Count == 1);
         Assert.EndsWith("PRIVMSG #streamer :bob successfully connected via Stream Overlay Companion.", s.ChatServer.Sent.Single());
-        Assert.True(Toasted(s, "Successfully verified code. You will try to connect as bob."));
+        Assert.True(Frames.Toasted(s, "Successfully verified code. You will try to connect as bob."));
         s.Run(2f);
         Assert.Equal(timer, s.CodeTimer.text);
     }
@@ -92,14 +88,14 @@ public class ChatTests
     public void TheTimeOutAndCancelStopTheChatAndBringBackTheLogin()
     {
         using Scene s = Scene.BuildMain();
-        string code = ShowCode(s);
+        string code = Frames.ShowCode(s);
         s.Run(20.1f);
         Assert.Equal((true, false, 0f), (s.LoginPanel.activeSelf, s.CodePanel.activeSelf, float.Parse(s.CodeTimer.text)));
         s.ChatServer.Post("bob", code);
         s.Run(0.5f, true);
         Assert.Empty(s.ChatServer.Sent);
 
-        ShowCode(s);
+        Frames.ShowCode(s);
         Scene.Click(s.CancelButton);
         Assert.Equal((true, false), (s.LoginPanel.activeSelf, s.CodePanel.activeSelf));
         string timer = s.CodeTimer.text;

@@ -144,11 +144,10 @@ namespace UnityEngine
                 var (min, max) = box.Bounds();
                 float near = 0, far = maxDistance;
                 bool inside = true, hit = true;
+                float[] os = { origin.x, origin.y, origin.z }, vs = { d.x, d.y, d.z }, los = { min.x, min.y, min.z }, his = { max.x, max.y, max.z };
                 for (int axis = 0; axis < 3 && hit; axis++)
                 {
-                    float o = axis == 0 ? origin.x : axis == 1 ? origin.y : origin.z;
-                    float v = axis == 0 ? d.x : axis == 1 ? d.y : d.z;
-                    float lo = axis == 0 ? min.x : axis == 1 ? min.y : min.z, hi = axis == 0 ? max.x : axis == 1 ? max.y : max.z;
+                    float o = os[axis], v = vs[axis], lo = los[axis], hi = his[axis];
                     inside &= o >= lo && o <= hi;
                     if (Math.Abs(v) < 1e-9f) { hit = o >= lo && o <= hi; continue; }
                     float t0 = (lo - o) / v, t1 = (hi - o) / v;

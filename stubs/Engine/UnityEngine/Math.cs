@@ -172,6 +172,5 @@ namespace UnityEngine
         internal static System.Random rng = new System.Random();
         /// <summary>Both ends inclusive.</summary>
         public static float Range(float min, float max) => min + (max - min) * (float)(rng.Next(0, (1 << 24) + 1) / (double)(1 << 24));
-        /// <summary>The upper end exclusive.</summary>
     }
 }
