@@ -105,7 +105,9 @@ public class NetworkPlayer : NetworkBehaviour
                 }
                 // The collider holder gets the same factor, which NetworkPlayerInput reads to size
                 // its raycasts.
-                boxCollider.transform.localScale = scaleVector;
+                if (boxCollider != null) {
+                    boxCollider.transform.localScale = scaleVector;
+                }
             }
         }
     }

@@ -93,7 +93,9 @@ public class NetworkPlayerInput : MonoBehaviour
         }
 
         // Keeps the collider holder unrotated in world space while the body tilts.
-        networkPlayer.boxCollider.transform.eulerAngles = Vector3.zero;
+        if (networkPlayer.boxCollider != null) {
+            networkPlayer.boxCollider.transform.eulerAngles = Vector3.zero;
+        }
     }
 
     /// <summary>

@@ -1,15 +1,18 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
+using System.Text;
 using System.Collections;
 using UnityEngine;
 
 public class TwitchChat : MonoBehaviour {
 
+    [SerializeField]
     private string chatUsername = "ExampleBotAccount";
     [SerializeField]
     private string channelName;
 
+    [SerializeField]
     private string password = "oauth:YOUR_OAUTH_TOKEN";
 
     [SerializeField]
@@ -20,6 +23,8 @@ public class TwitchChat : MonoBehaviour {
     private TcpClient twitchTcpClient;
     private StreamReader reader;
     private StreamWriter writer;
+    private Decoder decoder;
+    private string received = "";
     private float reconnectTime = 1f;
 
     private OnChatConnectedDelegate onChatConnected;
@@ -59,6 +64,8 @@ public class TwitchChat : MonoBehaviour {
             try {
                 twitchTcpClient = new TcpClient(host, port);
                 reader = new StreamReader(twitchTcpClient.GetStream());
+                decoder = reader.CurrentEncoding.GetDecoder();
+                received = "";
                 writer = new StreamWriter(twitchTcpClient.GetStream());
                 writer.WriteLine("PASS " + password);
                 writer.WriteLine("NICK " + chatUsername);
@@ -103,8 +110,19 @@ public class TwitchChat : MonoBehaviour {
         SendIrcMessage(":" + chatUsername + "!" + chatUsername + "@" + chatUsername + ".tmi.twitch.tv" + " PRIVMSG #" + channelName + " :" + message);
     }
     void ReadChat() {
-        if (twitchTcpClient.Available > 0) {
-            string message = reader.ReadLine();
+        // Takes only the bytes that have arrived, so no read waits for the rest of a line, and
+        // handles one complete line a frame, including lines that arrived together.
+        int available = twitchTcpClient.Available;
+        if (available > 0) {
+            byte[] bytes = new byte[available];
+            int count = twitchTcpClient.GetStream().Read(bytes, 0, available);
+            char[] chars = new char[decoder.GetCharCount(bytes, 0, count)];
+            received += new string(chars, 0, decoder.GetChars(bytes, 0, count, chars, 0));
+        }
+        int lineEnd = received.IndexOf('\n');
+        if (lineEnd >= 0) {
+            string message = received.Substring(0, lineEnd).TrimEnd('\r');
+            received = received.Substring(lineEnd + 1);
             Debug.Log(message);
             if (message.Equals("PING :tmi.twitch.tv")) {
                 this.SendPong();

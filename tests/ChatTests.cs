@@ -37,12 +37,15 @@ public class ChatTests
     public void ConnectShowsAFiveLetterCodeAndACountdownOnceTheChatIsJoined()
     {
         using Scene s = Scene.BuildMain();
+        Engine.Set(s.Chat, "chatUsername", "viewerbot");
+        Engine.Set(s.Chat, "password", "oauth:token");
         s.ChannelInput.text = "streamer";
         Scene.Click(s.ConnectButton);
         Assert.False(s.ConnectButton.interactable);
         Assert.True(Frames.Toasted(s, "Trying to connect to Twitch chat of streamer (attempt 1/3)"));
         Frames.RunUntil(() => s.CodePanel.activeSelf);
         Assert.False(s.LoginPanel.activeSelf);
+        Assert.Equal("viewerbot oauth:token", s.ChatServer.Login);
         Assert.Matches("^[A-Z]{5}$", s.CodeText.text);
         Assert.Equal(("20", Color.black, 18), (s.CodeTimer.text, s.CodeTimer.color, s.CodeTimer.fontSize));
         s.Run(12.1f);
@@ -74,7 +77,8 @@ public class ChatTests
         s.ChatServer.Post("bob", "WRONG");
         s.Run(0.5f, true);
         Assert.True(s.CodePanel.activeSelf);
-        s.ChatServer.Post("bob", code);
+        // Two lines that arrive together are both read.
+        s.ChatServer.Post("bob", "WRONG", code);
         Frames.RunUntil(() => !s.CodePanel.activeSelf);
         string timer = s.CodeTimer.text;
         Frames.RunUntil(() => s.ChatServer.Sent.Count == 1);

@@ -58,6 +58,15 @@ public class PlayerTests
         float Hue(string part) { Color.RGBToHSV(Tint(owl, part), out float h, out _, out _); return h; }
         Color.RGBToHSV(new Color(1, 0, 31 / 255f), out float hue, out _, out _);
         Assert.Equal((hue + 0.01f, hue + 0.04f - 1), (Hue("TorsoButtocks"), Hue("Head")), new Tolerance());
+
+        // An avatar with no collider still takes the synced scale.
+        Object.Destroy(s.AvatarPrefabs[0].GetComponent<BoxCollider>());
+        s.Run(1 / 60f);
+        NetworkPlayer bare = s.Overlay.SpawnAvatar("bare", "BEAR", "#ffffff");
+        s.Run(0.5f);
+        OverlayServer.Sync(bare, "scale", 3f);
+        Assert.Equal((Vector3.one * 3, null), (bare.avatar.localScale, bare.boxCollider));
+        Assert.DoesNotContain(Engine.Log, l => l.Contains("NullReferenceException"));
     }
 
     [Fact]

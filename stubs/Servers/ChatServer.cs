@@ -1,9 +1,10 @@
 // Stand-in for Twitch's chat server: a small IRC server on 127.0.0.1 at a free port. It takes
 // PASS/NICK/USER, answers JOIN and PING, keeps the PRIVMSG lines that clients send and lets its owner
-// post a viewer's line into the channel.
+// post a viewer's lines into the channel.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -18,6 +19,9 @@ public class ChatServer : IDisposable
     public event Action<string, string> Message;
 
     public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+    /// <summary>The last client's login: "nick password".</summary>
+    public string Login { get; private set; }
 
     /// <summary>The PRIVMSG lines that clients sent.</summary>
     public List<string> Sent { get { lock (sent) return new List<string>(sent); } }
@@ -43,7 +47,7 @@ public class ChatServer : IDisposable
 
     void Serve(TcpClient client)
     {
-        string nick = "justinfan";
+        string nick = "justinfan", password = "";
         StreamWriter writer = null;
         try
         {
@@ -55,7 +59,8 @@ public class ChatServer : IDisposable
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] words = line.Split(' ');
-                    if (words[0] == "NICK") nick = words[1];
+                    if (words[0] == "PASS") password = words[1];
+                    else if (words[0] == "NICK") Login = (nick = words[1]) + " " + password;
                     else if (words[0] == "PING") Write(writer, "PONG" + line.Substring(4));
                     else if (words[0] == "JOIN")
                     {
@@ -85,17 +90,17 @@ public class ChatServer : IDisposable
         }
     }
 
-    /// <summary>A viewer writes a line in the channel that the clients joined.</summary>
-    public void Post(string viewer, string text)
+    /// <summary>A viewer writes lines in the channel that the clients joined, sent together.</summary>
+    public void Post(string viewer, params string[] texts)
     {
         List<(StreamWriter writer, string channel)> clients;
         lock (joined) clients = new List<(StreamWriter, string)>(joined);
         foreach (var (writer, channel) in clients)
         {
-            try { Write(writer, $":{viewer}!{viewer}@{viewer}.tmi.twitch.tv PRIVMSG #{channel} :{text}"); }
+            try { Write(writer, string.Join("\r\n", texts.Select(text => $":{viewer}!{viewer}@{viewer}.tmi.twitch.tv PRIVMSG #{channel} :{text}"))); }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
         }
-        Message?.Invoke(viewer, text);
+        foreach (string text in texts) Message?.Invoke(viewer, text);
     }
 
     public void Dispose()
