@@ -60,7 +60,7 @@ public class ChatServer : IDisposable
                 {
                     string[] words = line.Split(' ');
                     if (words[0] == "PASS") password = words[1];
-                    else if (words[0] == "NICK") Login = (nick = words[1]) + " " + password;
+                    else if (words[0] == "NICK") { nick = words[1]; Login = nick + " " + password; }
                     else if (words[0] == "PING") Write(writer, "PONG" + line.Substring(4));
                     else if (words[0] == "JOIN")
                     {
