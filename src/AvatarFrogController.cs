@@ -10,8 +10,8 @@ public class AvatarFrogController : AvatarInterface
 	private float randomCounter = 0;
 	private float bubbleCounterMax = Mathf.PI;
 	private float bubbleCounter = 0;
-	private float Pi2 = Mathf.PI / 2f;
-	private float f3Pi4 = (3f / 4f) * Mathf.PI;
+	private float halfPi = Mathf.PI / 2f;
+	private float threeQuarterPi = (3f / 4f) * Mathf.PI;
 	private float bubbleDefaultYScale;
 
 	private void Awake()
@@ -47,7 +47,7 @@ public class AvatarFrogController : AvatarInterface
 			// Counting down from PI: from PI to 3PI/4 the sine argument runs 0 to PI/2, so the
 			// bubble inflates; it holds full size down to PI/2, then deflates with the counter.
 			// The added 0.001 keeps the Y scale above zero.
-			float scale = Mathf.Sin(bubbleCounter > Pi2 ? (bubbleCounter > f3Pi4 ? ((Mathf.PI - bubbleCounter) * 2) : Pi2) : bubbleCounter) * bubbleDefaultYScale + 0.001f;
+			float scale = Mathf.Sin(bubbleCounter > halfPi ? (bubbleCounter > threeQuarterPi ? ((Mathf.PI - bubbleCounter) * 2) : halfPi) : bubbleCounter) * bubbleDefaultYScale + 0.001f;
 			frogBubble.localScale = new Vector3(frogBubble.localScale.x, scale, frogBubble.localScale.z);
 		}
 		else if(randomCounter <= randomCounterMax)
