@@ -11,11 +11,11 @@ public class Toaster : MonoBehaviour {
     private void Update() {
         List<Toast> toastsToDestroy = new List<Toast>();
         foreach(Toast toast in toastsToRemove) {
-            LayoutElement logElement = toast.transform.GetChild(0).GetComponent<LayoutElement>();
+            LayoutElement imageElement = toast.transform.GetChild(0).GetComponent<LayoutElement>();
             LayoutElement textElement = toast.transform.GetChild(1).GetChild(0).GetComponent<LayoutElement>();
-            logElement.preferredHeight -= global::Toast.ANIMATION_SPEED * Time.deltaTime;
-            textElement.preferredHeight = logElement.preferredHeight;
-            if(logElement.preferredHeight < 10f) {
+            imageElement.preferredHeight -= global::Toast.ANIMATION_SPEED * Time.deltaTime;
+            textElement.preferredHeight = imageElement.preferredHeight;
+            if(imageElement.preferredHeight < 10f) {
                 toastsToDestroy.Add(toast);
             }
         }
