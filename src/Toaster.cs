@@ -59,7 +59,7 @@ public class Toaster : MonoBehaviour {
             RectTransform newToastRecTransform = newToast.GetComponent<RectTransform>();
             newToastRecTransform.localScale = Vector3.one;
             newToastRecTransform.localRotation = Quaternion.identity;
-            newToastRecTransform.localPosition = new Vector3(0f, 0f, 0f);
+            newToastRecTransform.localPosition = Vector3.zero;
             toaster.toasts.Add(newToast);
             if(toaster.toasts.Count > MAX_TOAST_NUMBER) {
                 toaster.RemoveOldestToast();
