@@ -56,10 +56,10 @@ public class Toaster : MonoBehaviour {
             Toast newToast = Instantiate(toaster.toastPrefab).GetComponent<Toast>();
             newToast.name = "Toast (" + name + ")";
             newToast.transform.SetParent(toaster.transform);
-            RectTransform newToastRecTransform = newToast.GetComponent<RectTransform>();
-            newToastRecTransform.localScale = Vector3.one;
-            newToastRecTransform.localRotation = Quaternion.identity;
-            newToastRecTransform.localPosition = Vector3.zero;
+            RectTransform newToastRectTransform = newToast.GetComponent<RectTransform>();
+            newToastRectTransform.localScale = Vector3.one;
+            newToastRectTransform.localRotation = Quaternion.identity;
+            newToastRectTransform.localPosition = Vector3.zero;
             toaster.toasts.Add(newToast);
             if(toaster.toasts.Count > MAX_TOAST_NUMBER) {
                 toaster.RemoveOldestToast();
