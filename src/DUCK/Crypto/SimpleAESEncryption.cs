@@ -22,10 +22,10 @@ namespace DUCK.Crypto
                 aes.Key = ConvertToKeyBytes(aes, password);
                 var data = Encoding.UTF8.GetBytes(plainText);
                 var encrypted = aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
-                AESEncryptedText aESEncryptedText = new AESEncryptedText();
-                aESEncryptedText.IV = Convert.ToBase64String(aes.IV);
-                aESEncryptedText.EncryptedText = Convert.ToBase64String(encrypted);
-                return aESEncryptedText;
+                AESEncryptedText encryptedText = new AESEncryptedText();
+                encryptedText.IV = Convert.ToBase64String(aes.IV);
+                encryptedText.EncryptedText = Convert.ToBase64String(encrypted);
+                return encryptedText;
             }
         }
 
