@@ -95,7 +95,7 @@ namespace Dest.Modeling {
                 float longitude = Mathf.Acos(pos.y);
 
                 float u = (float)(latitude / (Mathf.PI * 2.0) + 0.5);
-                float v = 1.0f - (float)(longitude / Mathf.PI);
+                float v = 1.0f - longitude / Mathf.PI;
                 var uv = new Vector2(u, v);
                 vertices.Add(vertex);
                 normals.Add(pos);
