@@ -167,8 +167,7 @@ public class Toast : MonoBehaviour, IPointerDownHandler
         // is set.
         if (textKeySecondary != null)
         {
-            string textSecondary;
-            textSecondary = textKeySecondary;
+            string textSecondary = textKeySecondary;
             if (textSecondary == "")
             {
                 textSecondary = textKeySecondary;
